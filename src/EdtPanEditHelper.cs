@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
+using static MsgEditor.luserControls.EditPanel.EditPanel;
 
 namespace MsgEditor.luserControls.EditPanel
 {
@@ -193,6 +194,79 @@ namespace MsgEditor.luserControls.EditPanel
          return sb.ToString();
       }
 
+
+   }
+
+   public class EditPanelTextBlock
+   {
+      #region Properties
+
+      /// <summary>
+      /// The lines of this block; the editing code changes this list in place.
+      /// </summary>
+      public List<string> TextDataLines
+      {
+         get
+         {
+            return _lines;
+         }
+      }
+
+      public int LineCount
+      {
+         get
+         {
+            return _lines.Count;
+         }
+      }
+
+      /// <summary>
+      /// Length in characters of the longest line given when the block was made.
+      /// </summary>
+      public int MaxLineSize
+      {
+         get
+         {
+            return _maxLineSize;
+         }
+      }
+
+      public bool IsEmpty
+      {
+         get
+         {
+            return _lines.Count == 0;
+         }
+      }
+
+      #endregion
+
+      #region private defeinitions
+
+      private List<string> _lines = null;
+
+      private int _maxLineSize;
+
+      public object Tag = null;
+      public List<string> Description = null;
+
+      #endregion
+
+      #region Constructor
+
+      /// <summary>
+      /// The alignment is taken in the same call shape as EditPanelGraphBlock; a text block draws
+      /// no description.
+      /// </summary>
+      public EditPanelTextBlock(List<string> lines, int maxLineSize, List<string> description, object tag, EditPanelDescriptionAlignment AlignMe)
+      {
+         _lines = lines;
+         _maxLineSize = maxLineSize;
+         Description = description;
+         Tag = tag;
+      }
+
+      #endregion
 
    }
 
