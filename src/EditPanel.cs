@@ -813,24 +813,9 @@ namespace MsgEditor.luserControls.EditPanel
                     // It does not look up the item again.
                     if (_currentSelection.MousePoint.Y >= _top && _currentSelection.MousePoint.Y <= _bot)
                     {
-                        // Adds the horizontal scroll offset to the click X, so the click is
-                        // compared in content coordinates against the start positions in
-                        // EditLineGeometry.
-                        float _sp = HscrollPos + _currentSelection.MousePoint.X;
-                        for(int i=0;i<_editObject.EditBlock.TextDataLines[_editObject.EditLineNumber].Length;i++)
-                        {
-                            if (_editObject.EditLineGeometry[i] >= _sp)
-                            {
-                                // The cursor goes one character before the first character whose
-                                // start lies at or beyond the click. It is clamped at 0. If no
-                                // character starts past the click, the position is left unchanged.
-                                _editObject.EditLineCharPos = i-1;
-                                if (_editObject.EditLineCharPos < 0) _editObject.EditLineCharPos = 0;
-                                _editObject.EditLineScreenPosition.X = (int)
-                                     (_editObject.EditLineGeometry[_editObject.EditLineCharPos] - HscrollPos);
-                                break;
-                            }
-                        }
+                        // The cursor is placed the same way as by the click that started editing
+                        // the line.
+                        GetLineGeoMetry2(_editObject.CurrentLine, true);
                         _inline = false;
                         this.Invalidate();
                     }
@@ -1085,7 +1070,7 @@ namespace MsgEditor.luserControls.EditPanel
                                     Size _esz = TextRenderer.MeasureText(g, _txtBlock.TextDataLines[_l], this.Font, _tsz, _f);
                                     _hEnd = _esz.Width;
                                 }
-                                g.FillRectangle(selectBrush, _hStart, (int)_cp.Y, _hEnd - _hStart, _typicalLineHeight);
+                                g.FillRectangle(selectBrush, (int)_cp.X + _hStart, (int)_cp.Y, _hEnd - _hStart, _typicalLineHeight);
                             }
                         }
                         TextRenderer.DrawText(g, _txtBlock.TextDataLines[_l], this.Font, new Point((int)_cp.X, (int)_cp.Y), this.ForeColor, _f);
@@ -1123,6 +1108,9 @@ namespace MsgEditor.luserControls.EditPanel
                 Rectangle _rc = new Rectangle(_editObject.EditLineScreenPosition, new Size(1, _typicalLineHeight));
                 g.FillRectangle(_fb, _rc);
             }
+            // A cursor line that was not drawn lies outside the view; its screen Y is moved above
+            // the top so that a click in the view is not taken as a click in that line.
+            else if (_EditMode) _editObject.EditLineScreenPosition.Y = -2 * _typicalLineHeight;
             _fb.Dispose();
         }
 
@@ -1154,9 +1142,8 @@ namespace MsgEditor.luserControls.EditPanel
                     _editObject.EditLineCharPos = 0;
                     _editObject.EditLineNumber = 0;
                     _editObject.EditLineScreenPosition = new Point();
-                    // Measures an empty string, so the cursor is placed at X 0 in line 0 whatever
-                    // the line holds.
-                    GetLineGeoMetry2("", true);
+                    // Measures line 0 and leaves the cursor at its start.
+                    GetLineGeoMetry2(_editObject.CurrentLine, false);
                     this.Invalidate();
                 }
             }
@@ -1296,10 +1283,11 @@ namespace MsgEditor.luserControls.EditPanel
             int _SAobj = 0;     // Starting Adjust object
             int _vAdjust = _vpos;
             // Same first-visible-item search as in OnPaint, but written as "first start greater
-            // than vpos". If none is greater, the loop ends without setting _firstItem, so the
-            // search restarts at item 0 with _vAdjust equal to the full scroll value.
+            // than vpos". If none is greater, the scroll value lies in the last item.
             if (_vpos > 0 && _PanelObjectStartYpositions.Count > 1)
             {
+                _firstItem = _PanelObjectStartYpositions.Count - 1;
+                _vAdjust = _vpos - _PanelObjectStartYpositions[_firstItem];
                 int _lastpos = 0;
                 for (int _i = 1; _i < _PanelObjectStartYpositions.Count; _i++)
                 {
@@ -2064,7 +2052,7 @@ namespace MsgEditor.luserControls.EditPanel
             {
                 // At the end of a line, Right moves to the start of the next line through DoDown,
                 // without extending the selection.
-                if (_editObject.EditLineNumber < _editObject.EditBlock.LineCount)
+                if (_editObject.EditLineNumber < _editObject.EditBlock.LineCount - 1)
                 {
                     _editObject.EditLineCharPos = 0;
                     DoDown(false, out scrollChange, out VscrollSetting);
@@ -2251,11 +2239,19 @@ namespace MsgEditor.luserControls.EditPanel
             }
             else
             {
-                // Delete at the end of a line removes the line only when it is empty. It never
-                // joins the next line onto this one.
-                if (_curString.Length == 0)
+                // Delete at the end of a line removes the line only when it is empty and not the
+                // block's only line. It never joins the next line onto this one. When the last
+                // line goes, the cursor moves to the end of the line above.
+                if (_curString.Length == 0 && _editObject.EditBlock.LineCount > 1)
                 {
                     _editObject.EditBlock.TextDataLines.RemoveAt(_editObject.EditLineNumber);
+                    UpdatePanelStarts(-_typicalLineHeight, _editObject.CurrentBlockIndex);
+                    if (_editObject.EditLineNumber == _editObject.EditBlock.LineCount)
+                    {
+                        _editObject.EditLineNumber--;
+                        _editObject.EditLineScreenPosition.Y -= _typicalLineHeight;
+                        _editObject.EditLineCharPos = _editObject.CurrentLine.Length;
+                    }
                     GetLineGeoMetry2(_editObject.CurrentLine, false);
                     SetCurCursorPos();
                 }
