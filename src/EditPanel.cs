@@ -1553,7 +1553,7 @@ namespace MsgEditor.luserControls.EditPanel
                         {
                             if (i == _selectArea.TxtBlockEndLineNumber)
                             {
-                                _x.AppendLine(_b.TextDataLines[i].Substring(0, _selectArea.TxtBlockEndCharPos));
+                                _x.Append(_b.TextDataLines[i].Substring(0, _selectArea.TxtBlockEndCharPos));
                             }
                             else
                             {
@@ -1589,51 +1589,30 @@ namespace MsgEditor.luserControls.EditPanel
                         int _line = _editObject.EditLineNumber;
                         string _txt = _editObject.CurrentLine;
                         string _remainingText = string.Empty;
-                        if (_editObject.EditLineCharPos > 0 && _editObject.EditLineCharPos < _txt.Length)
+                        string _firstPart = _txt.Substring(0, _editObject.EditLineCharPos);
+                        _remainingText = _txt.Substring(_editObject.EditLineCharPos);
+                        // A single-line paste keeps the text after the cursor on the same line. For
+                        // multi-line pastes that text is appended to the last pasted line instead.
+                        if (_stringAr.Length == 1)
                         {
-                            string _firstPart = _txt.Substring(0, _editObject.EditLineCharPos);
-                            _remainingText = _txt.Substring(_editObject.EditLineCharPos);
-                            // A single-line paste inside a line keeps the text after the cursor on
-                            // the same line. For multi-line pastes that text is appended to the
-                            // last pasted line instead.
-                            if (_stringAr.Length == 1)
-                            {
-                                _editObject.EditBlock.TextDataLines[_line] = _firstPart + _stringAr[0] + _remainingText;
-                                _remainingText = null;
-                            }
-                            else
-                            {
-                                _editObject.EditBlock.TextDataLines[_line] = _firstPart + _stringAr[0];
-                            }
-                            _line++;
-                            _index++;
+                            _editObject.EditBlock.TextDataLines[_line] = _firstPart + _stringAr[0] + _remainingText;
+                            _remainingText = null;
                         }
                         else
                         {
-                            // At position 0 the current line is replaced by the first pasted line.
-                            // At the end of the line the first pasted line is inserted below it.
-                            if (_editObject.EditLineCharPos == 0)
-                            {
-                                _editObject.EditBlock.TextDataLines[_line] = _stringAr[0];
-                                _line++;
-                                _index++;
-                            }
-                            else
-                            {
-                                _line++;
-                                _editObject.EditBlock.TextDataLines.Insert(_line, _stringAr[0]);
-                                _index++;
-                            }
+                            _editObject.EditBlock.TextDataLines[_line] = _firstPart + _stringAr[0];
                         }
+                        _line++;
+                        _index++;
 
                         for (int i = _index; i < _stringAr.Length; i++)
                         {
-                            _line++;
                             if (i == _stringAr.Length - 1 && !string.IsNullOrEmpty(_remainingText))
                             {
                                 _stringAr[i] += _remainingText;
                             }
                             _editObject.EditBlock.TextDataLines.Insert(_line, _stringAr[i]);
+                            _line++;
                         }
                         int _endinglines = _editObject.EditBlock.LineCount;
                         // The added height comes from the change in line count, and later items
@@ -1648,6 +1627,29 @@ namespace MsgEditor.luserControls.EditPanel
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Removes the selected text: the start line keeps its text before the start and takes the
+        /// end line's text after the end, and the lines in between go. The cursor goes where the
+        /// selection started.
+        /// </summary>
+        private void RemoveSelectedText()
+        {
+            EditPanelTextBlock _b = (EditPanelTextBlock)_PanelContent[_selectArea.ObjectIndex];
+            int _startLine = _selectArea.TxtBlockStartLineNumber;
+            int _removedLines = _selectArea.TxtBlockEndLineNumber - _startLine;
+            _b.TextDataLines[_startLine] = _b.TextDataLines[_startLine].Substring(0, _selectArea.TxtBlockStartCharPos)
+                + _b.TextDataLines[_selectArea.TxtBlockEndLineNumber].Substring(_selectArea.TxtBlockEndCharPos);
+            _b.TextDataLines.RemoveRange(_startLine + 1, _removedLines);
+            UpdatePanelStarts(-_removedLines * _typicalLineHeight, _selectArea.ObjectIndex);
+            _editObject.EditBlock = _b;
+            _editObject.CurrentBlockIndex = _selectArea.ObjectIndex;
+            _editObject.EditLineScreenPosition.Y -= (_editObject.EditLineNumber - _startLine) * _typicalLineHeight;
+            _editObject.EditLineNumber = _startLine;
+            _editObject.EditLineCharPos = _selectArea.TxtBlockStartCharPos;
+            GetLineGeoMetry2(_editObject.CurrentLine, false);
+            SetCurCursorPos();
         }
 
         void UpdatePanelStarts(int AddedPixelsYToPanel, int PanelIndex)
@@ -1800,9 +1802,12 @@ namespace MsgEditor.luserControls.EditPanel
                         return true;
                     case SelCtlX:
                         string _x = GetSelectedText();
-                        if (_x != null) Clipboard.SetText(_x);
-                        // Cut only copies the selection and clears it; no text is removed from the
-                        // block.
+                        if (_x != null)
+                        {
+                            Clipboard.SetText(_x);
+                            // Cut removes the selection only where the text may change.
+                            if (!_ReadOnly) RemoveSelectedText();
+                        }
                         _selectArea.IsSelected = false;
                         return true;
                 }
