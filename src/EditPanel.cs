@@ -865,9 +865,8 @@ namespace MsgEditor.luserControls.EditPanel
                     int _objIndex = 0;
                     int _posIndex = 0;
                     Point _pos;
-                    // Uses the last stored left-click point rather than e.Location. The menu Tag
-                    // records which item the menu was opened on.
-                    if (LocateLineItem(_currentSelection.MousePoint, out _item, out _objIndex, out _posIndex, out _pos))
+                    // The menu Tag records which item under the pointer the menu was opened on.
+                    if (LocateLineItem(e.Location, out _item, out _objIndex, out _posIndex, out _pos))
                     {
                         if (_item.GetType() == typeof(EditPanelTextBlock))
                         {
@@ -910,13 +909,43 @@ namespace MsgEditor.luserControls.EditPanel
                 if (o.Tag != null && o.Tag.GetType() == typeof(int[]))
                 {
                     int[] _itm = (int[])o.Tag;
+                    bool _scrolled;
+                    int _vset;
                     switch (_itm[0])
                     {
                         case 0:
+                            switch (_itm[1])
+                            {
+                                case 0:
+                                    RemoveObject((int)MenuText.Tag);
+                                    break;
+                                case 1:
+                                    DoEditModeKeys(SelCtlC, out _scrolled, out _vset);
+                                    break;
+                                case 2:
+                                    DoEditModeKeys(SelCtlX, out _scrolled, out _vset);
+                                    break;
+                                case 3:
+                                    DoEditModeKeys(SelCtlV, out _scrolled, out _vset);
+                                    break;
+                            }
                             break;
                         case 1:
+                            switch (_itm[1])
+                            {
+                                case 0:
+                                    RemoveObject((int)MenuPicture.Tag);
+                                    break;
+                                case 1:
+                                    Clipboard.SetImage(((EditPanelGraphBlock)_PanelContent[(int)MenuPicture.Tag]).Picture);
+                                    break;
+                                case 2:
+                                    DoEditModeKeys(SelCtlV, out _scrolled, out _vset);
+                                    break;
+                            }
                             break;
                     }
+                    this.Invalidate();
                 }
             }
         }
@@ -1162,6 +1191,9 @@ namespace MsgEditor.luserControls.EditPanel
             ToolStripMenuItem _mnitCut = new ToolStripMenuItem("Copy") { Tag = new int[] { 0, 1 } };
             ToolStripMenuItem _mnitCpy = new ToolStripMenuItem("Cut") { Tag = new int[] { 0, 2 } };
             ToolStripMenuItem _mnitPst = new ToolStripMenuItem("Paste") { Tag = new int[] { 0, 3 } };
+            _mnitCut.Click += new EventHandler(MenuItem_Click);
+            _mnitCpy.Click += new EventHandler(MenuItem_Click);
+            _mnitPst.Click += new EventHandler(MenuItem_Click);
             MenuText.Items.Add(_mnitDel);
             MenuText.Items.Add(_mnitCut);
             MenuText.Items.Add(_mnitCpy);
@@ -1171,6 +1203,9 @@ namespace MsgEditor.luserControls.EditPanel
             ToolStripMenuItem _pnitDel = new ToolStripMenuItem("Delete") { Tag = new int[] { 1, 0} };
             ToolStripMenuItem _pnitCpy = new ToolStripMenuItem("Copy") { Tag = new int[] { 1, 1} };
             ToolStripMenuItem _pnitPst = new ToolStripMenuItem("Paste") { Tag = new int[] { 1, 2} };
+            _pnitDel.Click += new EventHandler(MenuItem_Click);
+            _pnitCpy.Click += new EventHandler(MenuItem_Click);
+            _pnitPst.Click += new EventHandler(MenuItem_Click);
             MenuPicture.Items.Add(_pnitDel);
             MenuPicture.Items.Add(_pnitCpy);
             MenuPicture.Items.Add(_pnitPst);
@@ -1368,6 +1403,27 @@ namespace MsgEditor.luserControls.EditPanel
                 if (_breakOut) break;
             }
             return _found;
+        }
+
+        /// <summary>
+        /// Removes one item; the items below move up by its height. Edit mode and the selection
+        /// are left when they point into the removed item or the items after it.
+        /// </summary>
+        private void RemoveObject(int index)
+        {
+            object _o = _PanelContent[index];
+            if (_o.GetType() == typeof(EditPanelTextBlock))
+            {
+                UpdatePanelStarts(-((EditPanelTextBlock)_o).LineCount * _typicalLineHeight, index);
+            }
+            else UpdatePanelStarts(-((EditPanelGraphBlock)_o).Height, index);
+            _PanelContent.RemoveAt(index);
+            _PanelObjectStartYpositions.RemoveAt(index);
+            if (_editObject.CurrentBlockIndex >= index) _EditMode = false;
+            if (_selectArea.ObjectIndex >= index) _selectArea.IsSelected = false;
+            ReCalculateInnerPanelSize();
+            DoScrollCalculations();
+            this.Invalidate();
         }
 
         /// <summary>

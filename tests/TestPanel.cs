@@ -54,6 +54,14 @@ namespace EditPanelTests
             return bmp;
         }
 
+        /// <summary>
+        /// The context menu the panel keeps under this field name (MenuText or MenuPicture).
+        /// </summary>
+        public ContextMenuStrip Menu(string name)
+        {
+            return (ContextMenuStrip)typeof(EditPanel).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this);
+        }
+
         public static Bitmap Picture(int width, int height, Color color)
         {
             Bitmap bmp = new Bitmap(width, height);
