@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using static MsgEditor.luserControls.EditPanel.EditPanel;
@@ -16,18 +14,10 @@ namespace EditPanelTests
         const Keys CtrlV = Keys.V | Keys.Control;
         static readonly string NL = Environment.NewLine;
 
-        static TestPanel Editable()
-        {
-            TestPanel p = new TestPanel();
-            p.ReadOnly = false;
-            p.Text = "abcd\ndef\nghi";
-            return p;
-        }
-
         [Fact]
         public void CopyAndPasteKeepEveryLineInOrder()
         {
-            using (TestPanel p = Editable())
+            using (TestPanel p = TestPanel.Editable("abcd\ndef\nghi"))
             {
                 // One line copied, pasted at the start and at the end of a line.
                 p.Key(Keys.Home, ShiftRight, ShiftRight, CtrlC);
@@ -36,7 +26,7 @@ namespace EditPanelTests
                 p.Key(Keys.Home, CtrlV, Keys.End, CtrlV);
                 Assert.Equal(new[] { "abcd", "abdefab", "ghi" }, p.TextData);
             }
-            using (TestPanel p = Editable())
+            using (TestPanel p = TestPanel.Editable("abcd\ndef\nghi"))
             {
                 // Two lines copied, pasted inside a line and at the end of the last line.
                 p.Key(Keys.Right, Keys.Right, ShiftDown, CtrlC);
@@ -52,16 +42,16 @@ namespace EditPanelTests
         [Fact]
         public void CutRemovesTheSelectionWhereTextMayChange()
         {
-            using (TestPanel p = Editable())
+            using (TestPanel p = TestPanel.Editable("abcd\ndef\nghi"))
             {
                 p.Key(Keys.Right, ShiftRight, ShiftRight, CtrlX);
                 Assert.Equal("bc", Clipboard.GetText());
                 p.Type("1");
                 Assert.Equal(new[] { "a1d", "def", "ghi" }, p.TextData);
             }
-            using (TestPanel p = Editable())
+            using (TestPanel p = TestPanel.Editable("abcd\ndef\nghi"))
             {
-                p.AddObject(Enumerable.Range(0, 100).Select(i => "line " + i).ToList(), null, null, EditPanelDescriptionAlignment.Invisible);
+                p.AddObject(TestPanel.HundredLines, null, null, EditPanelDescriptionAlignment.Invisible);
                 p.Key(Keys.Right, Keys.Right, ShiftDown, ShiftDown, Keys.Left | Keys.Shift, CtrlX);
                 Assert.Equal("cd" + NL + "def" + NL + "g", Clipboard.GetText());
                 p.Type("1");
@@ -74,7 +64,7 @@ namespace EditPanelTests
                 p.Type("Z");
                 Assert.Equal("Zline " + top, p.TextDataByIndex(1)[top]);
             }
-            using (TestPanel p = Editable())
+            using (TestPanel p = TestPanel.Editable("abcd\ndef\nghi"))
             {
                 p.ReadOnly = true;
                 p.Key(ShiftRight, CtrlX);

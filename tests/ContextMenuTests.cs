@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -10,7 +9,6 @@ namespace EditPanelTests
     public class ContextMenuTests
     {
         static readonly string Wide = "abc\ndef\n" + new string('m', 100);
-        static readonly List<string> Lines = Enumerable.Range(0, 100).Select(i => "line " + i).ToList();
 
         /// <summary>
         /// Three lines of text, the last one wider than the panel, a red picture 40x30, 100 lines
@@ -21,7 +19,7 @@ namespace EditPanelTests
             TestPanel p = new TestPanel();
             p.AddObject(Wide, null, null, EditPanelDescriptionAlignment.Invisible);
             p.AddObject(TestPanel.Picture(40, 30, Color.Red), null, "pic", EditPanelDescriptionAlignment.Invisible);
-            p.AddObject(Lines, null, null, EditPanelDescriptionAlignment.Invisible);
+            p.AddObject(TestPanel.HundredLines, null, null, EditPanelDescriptionAlignment.Invisible);
             p.AddObject("end", null, null, EditPanelDescriptionAlignment.Invisible);
             p.ReadOnly = false;
             return p;
@@ -64,14 +62,14 @@ namespace EditPanelTests
             {
                 int line = p.LineHeight;
                 MenuEntry(p, 10, line * 3 + 10, "MenuPicture", "Delete");
-                AssertShownAsIfAddedAlone(p, Wide, Lines, "end");
+                AssertShownAsIfAddedAlone(p, Wide, TestPanel.HundredLines, "end");
 
                 // The cursor and the selection go with the item they were in.
                 p.ClickAt(1, line + 2);
                 p.Key(Keys.Right | Keys.Shift);
                 MenuEntry(p, 1, 2, "MenuText", "Delete");
                 Assert.False(p.Controls.OfType<HScrollBar>().Single().Visible);
-                AssertShownAsIfAddedAlone(p, Lines, "end");
+                AssertShownAsIfAddedAlone(p, TestPanel.HundredLines, "end");
 
                 MenuEntry(p, 1, 2, "MenuText", "Delete");
                 Assert.False(p.Controls.OfType<VScrollBar>().Single().Visible);

@@ -12,14 +12,6 @@ namespace EditPanelTests
     {
         const Keys ShiftRight = Keys.Right | Keys.Shift;
 
-        static TestPanel Editable(string text)
-        {
-            TestPanel p = new TestPanel();
-            p.ReadOnly = false;
-            p.Text = text;
-            return p;
-        }
-
         [Fact]
         public void AClickOnAPictureRaisesItemClickWithItsIndexAndTag()
         {
@@ -42,7 +34,7 @@ namespace EditPanelTests
         [Fact]
         public void KeysEditTheLineAtTheCursor()
         {
-            using (TestPanel p = Editable("ab\ncd"))
+            using (TestPanel p = TestPanel.Editable("ab\ncd"))
             {
                 p.Type("x");
                 p.Key(Keys.End);
@@ -63,7 +55,7 @@ namespace EditPanelTests
         [Fact]
         public void PageDownAndPageUpMoveAPageAndScroll()
         {
-            using (TestPanel p = Editable(string.Join("\n", Enumerable.Range(0, 100).Select(i => "line " + i))))
+            using (TestPanel p = TestPanel.Editable(string.Join("\n", TestPanel.HundredLines)))
             {
                 VScrollBar bar = p.Controls.OfType<VScrollBar>().Single();
                 int page = (p.Height - 10) / p.LineHeight;
@@ -81,7 +73,7 @@ namespace EditPanelTests
         [Fact]
         public void ScrollBarsFollowTheContentTheWheelAndResizing()
         {
-            using (TestPanel p = Editable(string.Join("\n", Enumerable.Range(0, 100).Select(i => "line " + i))))
+            using (TestPanel p = TestPanel.Editable(string.Join("\n", TestPanel.HundredLines)))
             {
                 VScrollBar vbar = p.Controls.OfType<VScrollBar>().Single();
                 HScrollBar hbar = p.Controls.OfType<HScrollBar>().Single();
@@ -103,14 +95,14 @@ namespace EditPanelTests
         public void TheCursorLandsWhereItIsPutAndTypingGoesThere()
         {
             // Keys after Text in an editable panel.
-            using (TestPanel p = Editable("abc\ndef"))
+            using (TestPanel p = TestPanel.Editable("abc\ndef"))
             {
                 p.Key(Keys.Right, Keys.Right);
                 p.Type("X");
                 Assert.Equal("abXc", p.TextData[0]);
             }
             // Right at the end of the last line does nothing.
-            using (TestPanel p = Editable("abc\ndef"))
+            using (TestPanel p = TestPanel.Editable("abc\ndef"))
             {
                 p.ClickAt(300, p.LineHeight + 2);
                 p.Key(Keys.Right);
@@ -118,7 +110,7 @@ namespace EditPanelTests
                 Assert.Equal(new[] { "abc", "defX" }, p.TextData);
             }
             // A second click on the line being edited, past its end.
-            using (TestPanel p = Editable("abc\ndef"))
+            using (TestPanel p = TestPanel.Editable("abc\ndef"))
             {
                 p.ClickAt(1, 2);
                 p.ClickAt(300, 2);
@@ -129,7 +121,7 @@ namespace EditPanelTests
             using (TestPanel p = new TestPanel())
             {
                 p.Text = "a\nb";
-                p.AddObject(Enumerable.Range(0, 100).Select(i => "line " + i).ToList(), null, null, EditPanelDescriptionAlignment.Invisible);
+                p.AddObject(TestPanel.HundredLines, null, null, EditPanelDescriptionAlignment.Invisible);
                 p.ReadOnly = false;
                 p.Wheel(-120); p.Wheel(-120); p.Wheel(-120);
                 int top = (360 - 2 * p.LineHeight) / p.LineHeight;
@@ -138,7 +130,7 @@ namespace EditPanelTests
                 Assert.Equal("Zline " + top, p.TextDataByIndex(1)[top]);
             }
             // Delete of an empty last line, then typing.
-            using (TestPanel p = Editable("ab\n"))
+            using (TestPanel p = TestPanel.Editable("ab\n"))
             {
                 p.ClickAt(1, p.LineHeight + 2);
                 p.Key(Keys.Delete);
@@ -150,9 +142,9 @@ namespace EditPanelTests
             }
             // Delete of an empty line moves the items below up: a click after scrolling hits the
             // line shown.
-            using (TestPanel p = Editable("a\n"))
+            using (TestPanel p = TestPanel.Editable("a\n"))
             {
-                p.AddObject(Enumerable.Range(0, 100).Select(i => "line " + i).ToList(), null, null, EditPanelDescriptionAlignment.Invisible);
+                p.AddObject(TestPanel.HundredLines, null, null, EditPanelDescriptionAlignment.Invisible);
                 p.ClickAt(1, p.LineHeight + 2);
                 p.Key(Keys.Delete);
                 p.Wheel(-120);
@@ -167,7 +159,7 @@ namespace EditPanelTests
         [Fact]
         public void TheSelectionIsHighlightedWhereItsCharactersAreShown()
         {
-            using (TestPanel p = Editable(new string('m', 200)))
+            using (TestPanel p = TestPanel.Editable(new string('m', 200)))
             {
                 p.Controls.OfType<HScrollBar>().Single().Value = 100;
                 p.ClickAt(50, 2);

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using MsgEditor.luserControls.EditPanel;
 using Xunit;
@@ -61,6 +63,22 @@ namespace EditPanelTests
         {
             return (ContextMenuStrip)typeof(EditPanel).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this);
         }
+
+        /// <summary>
+        /// An editable panel that holds the text, with the cursor at the start of its first line.
+        /// </summary>
+        public static TestPanel Editable(string text)
+        {
+            TestPanel p = new TestPanel();
+            p.ReadOnly = false;
+            p.Text = text;
+            return p;
+        }
+
+        /// <summary>
+        /// "line 0".."line 99".
+        /// </summary>
+        public static readonly List<string> HundredLines = Enumerable.Range(0, 100).Select(i => "line " + i).ToList();
 
         public static Bitmap Picture(int width, int height, Color color)
         {
