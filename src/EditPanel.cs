@@ -1641,7 +1641,6 @@ namespace MsgEditor.luserControls.EditPanel
 
                     if (_stringAr != null && _stringAr.Length > 0)
                     {
-                        int _index = 0;
                         int _line = _editObject.EditLineNumber;
                         string _txt = _editObject.CurrentLine;
                         string _remainingText = string.Empty;
@@ -1659,9 +1658,8 @@ namespace MsgEditor.luserControls.EditPanel
                             _editObject.EditBlock.TextDataLines[_line] = _firstPart + _stringAr[0];
                         }
                         _line++;
-                        _index++;
 
-                        for (int i = _index; i < _stringAr.Length; i++)
+                        for (int i = 1; i < _stringAr.Length; i++)
                         {
                             if (i == _stringAr.Length - 1 && !string.IsNullOrEmpty(_remainingText))
                             {
