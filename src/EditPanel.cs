@@ -2110,11 +2110,13 @@ namespace MsgEditor.luserControls.EditPanel
             else
             {
                 // At the end of a line, Right moves to the start of the next line through DoDown,
-                // without extending the selection.
+                // without extending the selection. DoDown keeps a cursor at the end of a line at
+                // the end of the next, so the start is set after it.
                 if (_editObject.EditLineNumber < _editObject.EditBlock.LineCount - 1)
                 {
-                    _editObject.EditLineCharPos = 0;
                     DoDown(false, out scrollChange, out VscrollSetting);
+                    _editObject.EditLineCharPos = 0;
+                    SetCurCursorPos();
                 }
             }
             return true;

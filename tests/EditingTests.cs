@@ -101,6 +101,13 @@ namespace EditPanelTests
                 p.Type("X");
                 Assert.Equal("abXc", p.TextData[0]);
             }
+            // Right at the end of an empty line goes to the start of the next.
+            using (TestPanel p = TestPanel.Editable("\nabc"))
+            {
+                p.Key(Keys.Right);
+                p.Type("X");
+                Assert.Equal(new[] { "", "Xabc" }, p.TextData);
+            }
             // Right at the end of the last line does nothing.
             using (TestPanel p = TestPanel.Editable("abc\ndef"))
             {
