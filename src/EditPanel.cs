@@ -1381,13 +1381,6 @@ namespace MsgEditor.luserControls.EditPanel
                     {
                         LinePosition = new Point((int)_cp.X, (int)_cp.Y);
                         _cp.Y += _typicalLineHeight;
-                        // The bottom limit is checked before the hit test, so a point on the last
-                        // partly visible line is never found.
-                        if (_cp.Y >= this.Height)
-                        {
-                            _breakOut = true;
-                            break;
-                        }
                         if (_cp.Y > location.Y)
                         {
                             itemObjIndex = i;
@@ -1395,6 +1388,11 @@ namespace MsgEditor.luserControls.EditPanel
                             _breakOut = true;
                             _found = true;
                             item = _txtBlock;
+                            break;
+                        }
+                        if (_cp.Y >= this.Height)
+                        {
+                            _breakOut = true;
                             break;
                         }
 
@@ -1674,7 +1672,6 @@ namespace MsgEditor.luserControls.EditPanel
                         // 45.
                         int _diffpixels = (_endinglines - _startingLines) * _typicalLineHeight;
                         UpdatePanelStarts(_diffpixels, _editObject.CurrentBlockIndex);
-                        VScrollBar.Maximum = _ttlInternalHeight;
                         GetLineGeoMetry2(_editObject.CurrentLine, false);
                         SetCurCursorPos();
 
@@ -1708,14 +1705,16 @@ namespace MsgEditor.luserControls.EditPanel
 
         void UpdatePanelStarts(int AddedPixelsYToPanel, int PanelIndex)
         {
-            // Items after PanelIndex move by the given pixels and the total height grows to match.
-            // The item at PanelIndex keeps its own start.
+            // Items after PanelIndex move by the given pixels and the total height grows to match;
+            // the scroll bars then show or hide for the new height. The item at PanelIndex keeps
+            // its own start.
             if ((AddedPixelsYToPanel == 0)) return;
             for (int i = PanelIndex + 1; i < _PanelObjectStartYpositions.Count; i++)
             {
                 _PanelObjectStartYpositions[i] += AddedPixelsYToPanel;
             }
             _ttlInternalHeight += AddedPixelsYToPanel;
+            DoScrollCalculations();
         }
 
         #endregion
@@ -1772,12 +1771,12 @@ namespace MsgEditor.luserControls.EditPanel
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            if (_EditMode && !_ReadOnly)
+            // Inserts the typed character at the cursor. Control characters other than the tab
+            // that DoTab types are left out.
+            if (_EditMode && !_ReadOnly && (e.KeyChar == '\t' || !char.IsControl(e.KeyChar)))
             {
                 string _curChar = e.KeyChar.ToString();
                 string _line = _editObject.CurrentLine;
-                // Inserts the typed character at the cursor. Control characters are inserted as
-                // well, since e.KeyChar is not filtered.
                 if (!string.IsNullOrEmpty(_line))
                 {
                     StringBuilder _nline = new StringBuilder();
@@ -2362,7 +2361,6 @@ namespace MsgEditor.luserControls.EditPanel
             // One new line makes this block one line taller, so later items move down by a line
             // height.
             UpdatePanelStarts(_typicalLineHeight, _editObject.CurrentBlockIndex);
-            VScrollBar.Maximum += _typicalLineHeight;
             if ((_editObject.EditLineScreenPosition.Y + _typicalLineHeight) > _ps)
             {
                 VscrollSetting = VScrollBar.Value + _typicalLineHeight;

@@ -36,7 +36,7 @@ namespace EditPanelTests
         {
             using (TestPanel p = TestPanel.Editable("ab\ncd"))
             {
-                p.Type("x");
+                p.Type("\u0002\u001ax");
                 p.Key(Keys.End);
                 p.Type("y");
                 p.Key(Keys.Home, Keys.Delete, Keys.Right, Keys.Back, Keys.Tab);
@@ -89,6 +89,21 @@ namespace EditPanelTests
                 p.AddObject(new string('m', 300), null, null, EditPanelDescriptionAlignment.Invisible);
                 Assert.True(hbar.Visible);
             }
+            // Enter at the bottom of a short text brings the bar, with the maximum a panel given
+            // the same text has, and scrolls the new line into view.
+            using (TestPanel p = TestPanel.Editable("a\nb"))
+            using (TestPanel q = new TestPanel())
+            {
+                VScrollBar vbar = p.Controls.OfType<VScrollBar>().Single();
+                for (int i = 0; i < 40; i++) p.Key(Keys.Enter);
+                q.AddObject(p.TextData, null, null, EditPanelDescriptionAlignment.Invisible);
+                Assert.True(vbar.Visible);
+                Assert.Equal(q.Controls.OfType<VScrollBar>().Single().Maximum, vbar.Maximum);
+                int value = vbar.Value;
+                Assert.True(value > 0);
+                p.Wheel(120);
+                Assert.Equal(value - 120, vbar.Value);
+            }
         }
 
         [Fact]
@@ -135,6 +150,14 @@ namespace EditPanelTests
                 p.ClickAt(1, 2);
                 p.Type("Z");
                 Assert.Equal("Zline " + top, p.TextDataByIndex(1)[top]);
+            }
+            // A click on the lowest line drawn, whose bottom is the control's bottom.
+            using (TestPanel p = TestPanel.Editable(string.Join("\n", TestPanel.HundredLines)))
+            {
+                p.Height = 20 * p.LineHeight;
+                p.ClickAt(1, p.Height - 2);
+                p.Type("P");
+                Assert.Equal("Pline 19", p.TextData[19]);
             }
             // Delete of an empty last line, then typing.
             using (TestPanel p = TestPanel.Editable("ab\n"))
