@@ -123,9 +123,8 @@ namespace MsgEditor.luserControls.EditPanel
             {
                if (yourLineNumber == TxtBlockStartLineNumber)
                {
-                  // On the start line, equal start and end char positions give no highlight, even
-                  // when the selection spans several lines.
-                  if (TxtBlockEndCharPos == TxtBlockStartCharPos) return false;
+                  // A selection on one line with equal start and end char positions is empty.
+                  if (TxtBlockStartLineNumber == TxtBlockEndLineNumber && TxtBlockEndCharPos == TxtBlockStartCharPos) return false;
 
                   // Char position 0 always starts at x = 0, whatever pixel position was stored.
                   if (TxtBlockStartCharPos > 0)

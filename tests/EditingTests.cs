@@ -199,6 +199,14 @@ namespace EditPanelTests
                 Assert.NotEmpty(blue);
                 Assert.True(blue.Min() <= 50 && blue.Max() >= 50, "highlight from " + blue.Min() + " to " + blue.Max());
             }
+            // Two lines down from a line start: the start line is highlighted with the one below.
+            using (TestPanel p = TestPanel.Editable("abc\ndef\nghi"))
+            {
+                p.Key(Keys.Down | Keys.Shift, Keys.Down | Keys.Shift);
+                Bitmap shot = p.PaintPanel();
+                Assert.Equal(Color.LightBlue.ToArgb(), shot.GetPixel(1, 1).ToArgb());
+                Assert.Equal(Color.LightBlue.ToArgb(), shot.GetPixel(1, p.LineHeight + 1).ToArgb());
+            }
         }
     }
 }
