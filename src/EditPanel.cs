@@ -1641,15 +1641,13 @@ namespace MsgEditor.luserControls.EditPanel
                     {
                         int _line = _editObject.EditLineNumber;
                         string _txt = _editObject.CurrentLine;
-                        string _remainingText = string.Empty;
                         string _firstPart = _txt.Substring(0, _editObject.EditLineCharPos);
-                        _remainingText = _txt.Substring(_editObject.EditLineCharPos);
+                        string _remainingText = _txt.Substring(_editObject.EditLineCharPos);
                         // A single-line paste keeps the text after the cursor on the same line. For
                         // multi-line pastes that text is appended to the last pasted line instead.
                         if (_stringAr.Length == 1)
                         {
                             _editObject.EditBlock.TextDataLines[_line] = _firstPart + _stringAr[0] + _remainingText;
-                            _remainingText = null;
                         }
                         else
                         {
