@@ -56,25 +56,23 @@ namespace MsgEditor.luserControls.EditPanel
         #region Local variables
 
         /// <summary>
-        /// Compared against the whole keyData value in ProcessCmdKey, so this matches only when
-        /// Keys.ShiftKey, Keys.LButton and Keys.Control arrive together; such a key press is
-        /// swallowed and never reaches the edit handling.
+        /// Ctrl pressed on its own arrives as ControlKey with the Control modifier; ProcessCmdKey
+        /// swallows it so it never reaches the edit handling.
         /// </summary>
-        private const Keys FiltCtl = Keys.LButton | Keys.ShiftKey | Keys.Control;
+        private const Keys FiltCtl = Keys.ControlKey | Keys.Control;
         /// <summary>
         /// Shift pressed on its own arrives as ShiftKey with the Shift modifier; ProcessCmdKey
         /// swallows it so a bare shift does not clear the current selection.
         /// </summary>
         private const Keys FiltShft = Keys.ShiftKey | Keys.Shift;
         /// <summary>
-        /// Each Sel* value is a key code combined with Keys.Shift. The flag combinations add up to
-        /// the Up, Down, Left and Right arrow key codes, so these match shift+arrow; DoEditModeKeys
-        /// maps them back to the plain arrow and marks the move as a selection.
+        /// Each Sel* value is an arrow key combined with Keys.Shift; DoEditModeKeys maps them back
+        /// to the plain arrow and marks the move as a selection.
         /// </summary>
-        private const Keys SelUP = Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift;
-        private const Keys SelDown = Keys.Back | Keys.Space | Keys.Shift;
-        private const Keys SelRight = Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Shift;
-        private const Keys SelLeft = Keys.LButton | Keys.MButton | Keys.Space | Keys.Shift;
+        private const Keys SelUP = Keys.Up | Keys.Shift;
+        private const Keys SelDown = Keys.Down | Keys.Shift;
+        private const Keys SelRight = Keys.Right | Keys.Shift;
+        private const Keys SelLeft = Keys.Left | Keys.Shift;
         private const Keys SelCtlX = Keys.X | Keys.Control;                         // Cut
         private const Keys SelCtlC = Keys.C | Keys.Control;                         // Copy
         private const Keys SelCtlV = Keys.V | Keys.Control;                         // Paste
