@@ -813,7 +813,7 @@ namespace MsgEditor.luserControls.EditPanel
                     {
                         // The cursor is placed the same way as by the click that started editing
                         // the line.
-                        GetLineGeoMetry2(_editObject.CurrentLine, true);
+                        GetLineGeometry(_editObject.CurrentLine, true);
                         _inline = false;
                         this.Invalidate();
                     }
@@ -839,7 +839,7 @@ namespace MsgEditor.luserControls.EditPanel
                             _EditMode = true;
                             // Measures the clicked line and puts the cursor at the character under
                             // the mouse point.
-                            GetLineGeoMetry2(_editObject.CurrentLine, true);
+                            GetLineGeometry(_editObject.CurrentLine, true);
                         }
                         else
                         {
@@ -1170,7 +1170,7 @@ namespace MsgEditor.luserControls.EditPanel
                     _editObject.EditLineNumber = 0;
                     _editObject.EditLineScreenPosition = new Point();
                     // Measures line 0 and leaves the cursor at its start.
-                    GetLineGeoMetry2(_editObject.CurrentLine, false);
+                    GetLineGeometry(_editObject.CurrentLine, false);
                     this.Invalidate();
                 }
             }
@@ -1229,7 +1229,7 @@ namespace MsgEditor.luserControls.EditPanel
             TextHeight = _s.Height;
         }
 
-        private void GetLineGeoMetry2(string line, Boolean determineCurCharAndCursorPos)
+        private void GetLineGeometry(string line, Boolean determineCurCharAndCursorPos)
         {
             // The mouse point is turned into content X. It decides the cursor character only when
             // determineCurCharAndCursorPos is true.
@@ -1668,7 +1668,7 @@ namespace MsgEditor.luserControls.EditPanel
                         // 45.
                         int _diffpixels = (_endinglines - _startingLines) * _typicalLineHeight;
                         UpdatePanelStarts(_diffpixels, _editObject.CurrentBlockIndex);
-                        GetLineGeoMetry2(_editObject.CurrentLine, false);
+                        GetLineGeometry(_editObject.CurrentLine, false);
                         SetCurCursorPos();
 
                     }
@@ -1695,7 +1695,7 @@ namespace MsgEditor.luserControls.EditPanel
             _editObject.EditLineScreenPosition.Y -= (_editObject.EditLineNumber - _startLine) * _typicalLineHeight;
             _editObject.EditLineNumber = _startLine;
             _editObject.EditLineCharPos = _selectArea.TxtBlockStartCharPos;
-            GetLineGeoMetry2(_editObject.CurrentLine, false);
+            GetLineGeometry(_editObject.CurrentLine, false);
             SetCurCursorPos();
         }
 
@@ -1795,7 +1795,7 @@ namespace MsgEditor.luserControls.EditPanel
                     _editObject.CurrentLine = _curChar;
                 }
                 _editObject.EditLineCharPos++;
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 SetCurCursorPos();
                 this.Invalidate();                
             }
@@ -2173,7 +2173,7 @@ namespace MsgEditor.luserControls.EditPanel
                 {
                     VscrollSetting = VScrollBar.Maximum;
                 }
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 SetCurCursorPos();
                 scrollChange = true;
             }
@@ -2186,7 +2186,7 @@ namespace MsgEditor.luserControls.EditPanel
                     _editObject.EditLineCharPos = 0;
                     _editObject.EditLineNumber = _editObject.EditBlock.LineCount - 1;
                     VscrollSetting = VScrollBar.Maximum;
-                    GetLineGeoMetry2(_editObject.CurrentLine, false);
+                    GetLineGeometry(_editObject.CurrentLine, false);
                     SetCurCursorPos();
                     scrollChange = true;
                 }
@@ -2205,7 +2205,7 @@ namespace MsgEditor.luserControls.EditPanel
             {
                 _editObject.EditLineNumber -= _ln;
                 VscrollSetting = VScrollBar.Value - _ln * _typicalLineHeight;
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 SetCurCursorPos();
                 scrollChange = true;
             }
@@ -2215,7 +2215,7 @@ namespace MsgEditor.luserControls.EditPanel
                 {
                     _editObject.EditLineNumber = 0;
                     VscrollSetting = 0;
-                    GetLineGeoMetry2(_editObject.CurrentLine, false);
+                    GetLineGeometry(_editObject.CurrentLine, false);
                     SetCurCursorPos();
                     scrollChange = true;
                 }
@@ -2237,7 +2237,7 @@ namespace MsgEditor.luserControls.EditPanel
                 if (_editObject.EditLineCharPos >= _editObject.CurrentLine.Length) _goEOL = true;
                 _editObject.EditLineNumber++;
                 _editObject.EditLineScreenPosition.Y += _typicalLineHeight;
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 if (_goEOL) _editObject.EditLineCharPos = _editObject.CurrentLine.Length;
                 SetCurCursorPos();
                 // Scrolls by one line when the cursor would pass the bottom of the drawing area.
@@ -2263,7 +2263,7 @@ namespace MsgEditor.luserControls.EditPanel
                 if (_editObject.EditLineCharPos >= _editObject.CurrentLine.Length) _goEOL = true;
                 _editObject.EditLineNumber--;
                 _editObject.EditLineScreenPosition.Y -= _typicalLineHeight;
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 if (_goEOL) _editObject.EditLineCharPos = _editObject.CurrentLine.Length;
                 SetCurCursorPos();
                 // Scrolls by one line when the cursor moves above the top edge.
@@ -2290,7 +2290,7 @@ namespace MsgEditor.luserControls.EditPanel
                     _sb.Append(_curString.Substring(_editObject.EditLineCharPos + 1));
                 }
                 _editObject.CurrentLine = _sb.ToString();
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 SetCurCursorPos();
             }
             else
@@ -2308,7 +2308,7 @@ namespace MsgEditor.luserControls.EditPanel
                         _editObject.EditLineScreenPosition.Y -= _typicalLineHeight;
                         _editObject.EditLineCharPos = _editObject.CurrentLine.Length;
                     }
-                    GetLineGeoMetry2(_editObject.CurrentLine, false);
+                    GetLineGeometry(_editObject.CurrentLine, false);
                     SetCurCursorPos();
                 }
             }
@@ -2329,7 +2329,7 @@ namespace MsgEditor.luserControls.EditPanel
                 }
                 _editObject.CurrentLine = _sb.ToString();
                 _editObject.EditLineCharPos -= 1;
-                GetLineGeoMetry2(_editObject.CurrentLine, false);
+                GetLineGeometry(_editObject.CurrentLine, false);
                 SetCurCursorPos();
             }
             return true;
@@ -2362,7 +2362,7 @@ namespace MsgEditor.luserControls.EditPanel
                 VscrollSetting = VScrollBar.Value + _typicalLineHeight;
                 scrollChange = true;
             }
-            GetLineGeoMetry2(_editObject.CurrentLine, false);
+            GetLineGeometry(_editObject.CurrentLine, false);
             SetCurCursorPos();
             return true;
         }
