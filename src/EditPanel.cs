@@ -1186,15 +1186,15 @@ namespace MsgEditor.luserControls.EditPanel
             MenuText = new ContextMenuStrip();
             ToolStripMenuItem _mnitDel = new ToolStripMenuItem("Delete") { Tag = new int[] { 0, 0 } };
             _mnitDel.Click += new EventHandler(MenuItem_Click);
-            ToolStripMenuItem _mnitCut = new ToolStripMenuItem("Copy") { Tag = new int[] { 0, 1 } };
-            ToolStripMenuItem _mnitCpy = new ToolStripMenuItem("Cut") { Tag = new int[] { 0, 2 } };
+            ToolStripMenuItem _mnitCpy = new ToolStripMenuItem("Copy") { Tag = new int[] { 0, 1 } };
+            ToolStripMenuItem _mnitCut = new ToolStripMenuItem("Cut") { Tag = new int[] { 0, 2 } };
             ToolStripMenuItem _mnitPst = new ToolStripMenuItem("Paste") { Tag = new int[] { 0, 3 } };
-            _mnitCut.Click += new EventHandler(MenuItem_Click);
             _mnitCpy.Click += new EventHandler(MenuItem_Click);
+            _mnitCut.Click += new EventHandler(MenuItem_Click);
             _mnitPst.Click += new EventHandler(MenuItem_Click);
             MenuText.Items.Add(_mnitDel);
-            MenuText.Items.Add(_mnitCut);
             MenuText.Items.Add(_mnitCpy);
+            MenuText.Items.Add(_mnitCut);
             MenuText.Items.Add(_mnitPst);
 
             MenuPicture = new ContextMenuStrip();
@@ -2032,15 +2032,15 @@ namespace MsgEditor.luserControls.EditPanel
                 {
                     // Moving forward above the start line turns the selection around: the old
                     // start becomes the end.
-                    int _t = _selectArea.TxtBlockStartCharPos;
-                    int _i = _selectArea.TxtBlockStartCharPixelPos;
-                    int _x = _selectArea.TxtBlockStartLineNumber;
+                    int _oldStartCharPos = _selectArea.TxtBlockStartCharPos;
+                    int _oldStartCharPixelPos = _selectArea.TxtBlockStartCharPixelPos;
+                    int _oldStartLine = _selectArea.TxtBlockStartLineNumber;
                     _selectArea.TxtBlockStartLineNumber = EndLine;
                     _selectArea.TxtBlockStartCharPos = EndPos;
                     _selectArea.TxtBlockStartCharPixelPos = endX;
-                    _selectArea.TxtBlockEndLineNumber = _x;
-                    _selectArea.TxtBlockEndCharPos = _t;
-                    _selectArea.TxtBlockEndCharPixelPos = _i;
+                    _selectArea.TxtBlockEndLineNumber = _oldStartLine;
+                    _selectArea.TxtBlockEndCharPos = _oldStartCharPos;
+                    _selectArea.TxtBlockEndCharPixelPos = _oldStartCharPixelPos;
                 }
             }
         }

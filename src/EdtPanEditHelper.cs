@@ -373,14 +373,14 @@ namespace MsgEditor.luserControls.EditPanel
       /// Width and Height stay 0 when the picture is null. The caption area counts only if a
       /// non-empty description is given.
       /// </summary>
-      public EditPanelGraphBlock(Image yourPicture, List<string> description, object tag, EditPanelDescriptionAlignment AlignMe, Size descriptionArea, float acreenDpiX, float acreenDpiY)
+      public EditPanelGraphBlock(Image yourPicture, List<string> description, object tag, EditPanelDescriptionAlignment AlignMe, Size descriptionArea, float screenDpiX, float screenDpiY)
       {
          _thePicture = yourPicture;
          _width = 0;
          _height = 0;
          Description = description;
-         ScreenDpiX = acreenDpiX;
-         ScreenDpiY = acreenDpiY;
+         ScreenDpiX = screenDpiX;
+         ScreenDpiY = screenDpiY;
 
          // Without description lines, the alignment is forced to Invisible and the caption area to
          // zero, so neither adds to the size below.
