@@ -380,11 +380,10 @@ namespace MsgEditor.luserControls.EditPanel
                 // Setting Text replaces everything. The value is split into lines and added as one
                 // text block at index 0, which is why SelectTextItem(0) below targets it.
                 ClearPanel();
-                string _ntxt = value;
                 // A null or empty value still adds one block holding a single empty line.
                 // AddObject would reject an empty list, so the list is built here with one
                 // element.
-                if (string.IsNullOrEmpty(_ntxt))
+                if (string.IsNullOrEmpty(value))
                 {
                     List<string> _emt = new List<string>();
                     _emt.Add(string.Empty);
@@ -392,7 +391,7 @@ namespace MsgEditor.luserControls.EditPanel
                 }
                 else
                 {
-                    AddObject(_ntxt, null, null, EditPanelDescriptionAlignment.Invisible);
+                    AddObject(value, null, null, EditPanelDescriptionAlignment.Invisible);
                 }
                 if (!_ReadOnly)
                 {
@@ -846,8 +845,7 @@ namespace MsgEditor.luserControls.EditPanel
                             if (PanelEvent != null)
                             {
                                 EditPanelGraphBlock _bl = (EditPanelGraphBlock)_PanelContent[_objIndex];
-                                object _tag = _bl.Tag;
-                                EditPanelEvent.EditPanelEventArgs _x = new EditPanelEvent.EditPanelEventArgs(EditPanelEvents.ItemClick, _objIndex, _tag);
+                                EditPanelEvent.EditPanelEventArgs _x = new EditPanelEvent.EditPanelEventArgs(EditPanelEvents.ItemClick, _objIndex, _bl.Tag);
                                 PanelEvent(this, _x);
                             }
                         }
@@ -1313,7 +1311,6 @@ namespace MsgEditor.luserControls.EditPanel
                 _hpos = HScrollBar.Value;
             }
             int _firstItem = 0;
-            int _SAobj = 0;     // Starting Adjust object
             int _vAdjust = _vpos;
             // Same first-visible-item search as in OnPaint, but written as "first start greater
             // than vpos". If none is greater, the scroll value lies in the last item.
@@ -1328,7 +1325,6 @@ namespace MsgEditor.luserControls.EditPanel
                     if (_ey > _vpos)
                     {
                         _vAdjust = _vpos - _lastpos;
-                        _SAobj = _lastpos;
                         _firstItem = _i - 1;
                         break;
                     }
@@ -1704,7 +1700,7 @@ namespace MsgEditor.luserControls.EditPanel
             // Items after PanelIndex move by the given pixels and the total height grows to match;
             // the scroll bars then show or hide for the new height. The item at PanelIndex keeps
             // its own start.
-            if ((AddedPixelsYToPanel == 0)) return;
+            if (AddedPixelsYToPanel == 0) return;
             for (int i = PanelIndex + 1; i < _PanelObjectStartYpositions.Count; i++)
             {
                 _PanelObjectStartYpositions[i] += AddedPixelsYToPanel;
@@ -1845,8 +1841,7 @@ namespace MsgEditor.luserControls.EditPanel
                     case SelCtlV:
                         if (Clipboard.ContainsText())
                         {
-                            string _paste = Clipboard.GetText();
-                            PasteText(_paste);
+                            PasteText(Clipboard.GetText());
                         }
                         return true;
                     case SelCtlX:
@@ -2369,10 +2364,9 @@ namespace MsgEditor.luserControls.EditPanel
 
         private Boolean DoTab()
         {
-            char _t = '\t';
             // Tab is typed as a '\t' character through the normal key-press path. ExpandTabs then
             // widens it when the line is measured and drawn.
-            OnKeyPress(new KeyPressEventArgs(_t));
+            OnKeyPress(new KeyPressEventArgs('\t'));
             return true; 
         }
 

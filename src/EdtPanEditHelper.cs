@@ -322,7 +322,7 @@ namespace MsgEditor.luserControls.EditPanel
          get
          {
             float hRes = _thePicture.HorizontalResolution;
-            float pWidth = (float)(_thePicture.Width) / hRes * (float)ScreenDpiX;
+            float pWidth = _thePicture.Width / hRes * ScreenDpiX;
             return (int)pWidth;
          }
       }
@@ -332,7 +332,7 @@ namespace MsgEditor.luserControls.EditPanel
          get
          {
             float vRes = _thePicture.VerticalResolution;
-            float pHeight = (float)(_thePicture.Height) / vRes * (float)ScreenDpiY;
+            float pHeight = _thePicture.Height / vRes * ScreenDpiY;
             return (int)pHeight;
          }
       }
@@ -401,8 +401,8 @@ namespace MsgEditor.luserControls.EditPanel
          {
             float hRes = _thePicture.HorizontalResolution;
             float vRes = _thePicture.VerticalResolution;
-            float pWidth = (float)(_thePicture.Width) / hRes * (float)ScreenDpiX;
-            float pHeight = (float)(_thePicture.Height) / vRes * (float)ScreenDpiY;
+            float pWidth = _thePicture.Width / hRes * ScreenDpiX;
+            float pHeight = _thePicture.Height / vRes * ScreenDpiY;
             _width = (int)pWidth;
             _height = (int)pHeight;
 
