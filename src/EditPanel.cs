@@ -964,33 +964,8 @@ namespace MsgEditor.luserControls.EditPanel
 
             int _vpos = (int)VscrollPos;
             int _hpos = (int)HscrollPos;
-            int _firstItem = 0;
-            int _vAdjust = _vpos;
-            // Finds the first item that is visible at the current scroll value. _vAdjust is then
-            // how far into that item the view starts. For example, starts [0,300,450] with _vpos
-            // 320 give item 1 and an offset of 20.
-            if (_vpos > 0 && _PanelObjectStartYpositions.Count > 1)
-            {
-                bool _found = false;
-                for (int _i = 0; _i < _PanelObjectStartYpositions.Count - 1; _i++)
-                {
-                    int _ey = _PanelObjectStartYpositions[_i];
-                    int _cy = _PanelObjectStartYpositions[_i + 1];
-                    if (_vpos >= _ey && _vpos < _cy)
-                    {
-                        _vAdjust = _vpos - _ey;
-                        _firstItem = _i;
-                        _found = true;
-                        break;
-                    }
-                }
-                // A scroll value past the last start lies in the last item.
-                if (!_found)
-                {
-                    _firstItem = _PanelObjectStartYpositions.Count - 1;
-                    _vAdjust = _vpos - _PanelObjectStartYpositions[_firstItem];
-                }
-            }
+            int _vAdjust;
+            int _firstItem = FirstVisibleItem(_vpos, out _vAdjust);
 
             TextFormatFlags _f = TextFormatFlags.ExpandTabs | TextFormatFlags.NoPadding;
             Boolean _cursorDrawn = false;
@@ -1290,6 +1265,41 @@ namespace MsgEditor.luserControls.EditPanel
         }
 
         /// <summary>
+        /// The item that is drawn first at the scroll value vpos, as paint and clicks see it.
+        /// </summary>
+        private int FirstVisibleItem(int vpos, out int vAdjust)
+        {
+            int _firstItem = 0;
+            vAdjust = vpos;
+            // Finds the first item that is visible at the current scroll value. vAdjust is then
+            // how far into that item the view starts. For example, starts [0,300,450] with vpos
+            // 320 give item 1 and an offset of 20.
+            if (vpos > 0 && _PanelObjectStartYpositions.Count > 1)
+            {
+                bool _found = false;
+                for (int _i = 0; _i < _PanelObjectStartYpositions.Count - 1; _i++)
+                {
+                    int _ey = _PanelObjectStartYpositions[_i];
+                    int _cy = _PanelObjectStartYpositions[_i + 1];
+                    if (vpos >= _ey && vpos < _cy)
+                    {
+                        vAdjust = vpos - _ey;
+                        _firstItem = _i;
+                        _found = true;
+                        break;
+                    }
+                }
+                // A scroll value past the last start lies in the last item.
+                if (!_found)
+                {
+                    _firstItem = _PanelObjectStartYpositions.Count - 1;
+                    vAdjust = vpos - _PanelObjectStartYpositions[_firstItem];
+                }
+            }
+            return _firstItem;
+        }
+
+        /// <summary>
         /// Maps a point in the control to the item under it, and to the line for text blocks.
         /// LinePosition is the top-left on screen of the line or picture found.
         /// </summary>
@@ -1310,27 +1320,8 @@ namespace MsgEditor.luserControls.EditPanel
             {
                 _hpos = HScrollBar.Value;
             }
-            int _firstItem = 0;
-            int _vAdjust = _vpos;
-            // Same first-visible-item search as in OnPaint, but written as "first start greater
-            // than vpos". If none is greater, the scroll value lies in the last item.
-            if (_vpos > 0 && _PanelObjectStartYpositions.Count > 1)
-            {
-                _firstItem = _PanelObjectStartYpositions.Count - 1;
-                _vAdjust = _vpos - _PanelObjectStartYpositions[_firstItem];
-                int _lastpos = 0;
-                for (int _i = 1; _i < _PanelObjectStartYpositions.Count; _i++)
-                {
-                    int _ey = _PanelObjectStartYpositions[_i];
-                    if (_ey > _vpos)
-                    {
-                        _vAdjust = _vpos - _lastpos;
-                        _firstItem = _i - 1;
-                        break;
-                    }
-                    _lastpos = _ey;
-                }
-            }
+            int _vAdjust;
+            int _firstItem = FirstVisibleItem(_vpos, out _vAdjust);
             Boolean _found = false;
             PointF _cp = new PointF(_hpos * -1, 0);
             Boolean _breakOut = false;
